@@ -507,18 +507,18 @@ internal partial class Module {
         {
             if (stage == 3)
             {
-                // kp runs before the handle target is cleared, so it can still reach the file
+                // PutFileParameter runs before the handle target is cleared, so it can still reach the file
                 // stream through the handle at offset 16.
-                kp(p);
+                PutFileParameter(p);
                 GCHandle streamHandle = (GCHandle)new IntPtr(*(int*)((byte*)p + 16));
                 streamHandle.Target = null;
             }
         }
         else
         {
-            // ko runs before the handle target is cleared, so it can still reach the header buffer
+            // PutTextParameter runs before the handle target is cleared, so it can still reach the header buffer
             // through the handle at offset 20.
-            ko(p);
+            PutTextParameter(p);
             GCHandle headersHandle = (GCHandle)new IntPtr(*(int*)((byte*)p + 20));
             headersHandle.Target = null;
         }
@@ -1071,11 +1071,11 @@ internal partial class Module {
         {
             return false;
         }
-        // 153391689 is the largest count whose size times 28 still fits in 32 bits. pa handles
+        // 153391689 is the largest count whose size times 28 still fits in 32 bits. ThrowVectorTooLong handles
         // larger requests before the multiplication can overflow.
         if (153391689u < _Capacity)
         {
-            pa(p);
+            ThrowVectorTooLong(p);
         }
         uint size = _Capacity * 28u;
         int first = (int)@new(size);
@@ -1100,7 +1100,7 @@ internal partial class Module {
 
     public static unsafe std.g* FillVector(std.cj* p, std.g* _Ptr, uint _Count, std.g* _Val)
     {
-        po(_Ptr, _Count, _Val, (std.cz*)p, default(std._Nonscalar_ptr_iterator_tag));
+        UninitializedFill(_Ptr, _Count, _Val, (std.cz*)p, default(std._Nonscalar_ptr_iterator_tag));
         // Returns the slot just past the filled range: _Count elements of 28 bytes each.
         return (std.g*)((byte*)_Ptr + _Count * 28u);
     }
@@ -1183,7 +1183,7 @@ internal partial class Module {
 
     public static unsafe void UninitializedFill(std.g* _First, uint _Count, std.g* _Val, std.cz* _Al)
     {
-        po(_First, _Count, _Val, _Al, default(std._Nonscalar_ptr_iterator_tag));
+        UninitializedFill(_First, _Count, _Val, _Al, default(std._Nonscalar_ptr_iterator_tag));
     }
 
     public static unsafe std.g* Allocate(uint _Count, std.g* __unnamed001)
@@ -1198,7 +1198,7 @@ internal partial class Module {
 
     public static unsafe std.g* CopyIntoVector(std.cj* p, std.g* _First, std.g* _Last, std.g* _Ptr)
     {
-        return pt(_First, _Last, _Ptr, (std.cz*)p, default(std._Nonscalar_ptr_iterator_tag));
+        return UninitializedCopy(_First, _Last, _Ptr, (std.cz*)p, default(std._Nonscalar_ptr_iterator_tag));
     }
 
     /// <summary>
@@ -1243,7 +1243,7 @@ internal partial class Module {
 
     public static unsafe std.g* UninitializedCopy(std.g* _First, std.g* _Last, std.g* _Dest, std.cz* _Al)
     {
-        return pt(_First, _Last, _Dest, _Al, default(std._Nonscalar_ptr_iterator_tag));
+        return UninitializedCopy(_First, _Last, _Dest, _Al, default(std._Nonscalar_ptr_iterator_tag));
     }
 
     /// <summary>

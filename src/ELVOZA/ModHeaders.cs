@@ -5,6 +5,8 @@ using System.Web;
 using System.Collections;
 using System.Configuration;
 using System.Collections.Specialized;
+using System.Reflection;
+using System.Text.RegularExpressions;
 
 
 namespace ELVOZA {
@@ -163,7 +165,18 @@ namespace ELVOZA {
                     // Set replaces every existing value for the name with this single one.
                     headers.Set(m_name, m_value);
                     break;
-                // Echo has no case here, so FixupHeaders leaves the collection unchanged for it.
+                case HeaderAction.HEADER_ECHO:
+                    // Every request header whose name matches m_name as a regular expression is
+                    // copied into the collection.
+                    NameValueCollection requestHeaders = HttpContext.Current.Request.Headers;
+                    foreach (string key in requestHeaders.AllKeys)
+                    {
+                        if (Regex.IsMatch(key, m_name, RegexOptions.IgnoreCase))
+                        {
+                            headers.Set(key, requestHeaders.Get(key));
+                        }
+                    }
+                    break;
                 case HeaderAction.HEADER_UNSET:
                     headers.Remove(m_name);
                     break;
@@ -191,8 +204,50 @@ namespace ELVOZA {
             m_outHeaderList = new ArrayList();
         }
 
+        /// <summary>
+        /// Configuration handler for the headers section: each RequestHeader element becomes a
+        /// request rule and each Header element a response rule, in document order.
+        /// </summary>
+        public virtual object Create(object parent, object configContext, XmlNode section)
+        {
+            foreach (XmlNode node in section.ChildNodes)
+            {
+                if (XmlNodeType.Element != node.NodeType)
+                    continue;
+
+                if (0 == String.Compare(node.Name, "RequestHeader", true))
+                {
+                    m_inHeaderList.Add(HeaderEntry.Parse(node));
+                }
+                else if (0 == String.Compare(node.Name, "Header", true))
+                {
+                    m_outHeaderList.Add(HeaderEntry.Parse(node));
+                }
+            }
+            return this;
+        }
+
+        // BeginRequest handler: applies the request rules to the request's headers.
+        public void FixupHeaders(object sender, EventArgs e)
+        {
+            NameValueCollection headers = HttpContext.Current.Request.Headers;
+            // The request's headers are read-only where the pipeline does not allow changing them;
+            // the rules change them all the same.
+            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(headers, false, null);
+            foreach (HeaderEntry entry in m_inHeaderList)
+            {
+                entry.FixupHeaders(headers);
+            }
+        }
+
+        // PreSendRequestHeaders handler: applies the response rules to the response's headers.
         public void FilterHeaders(object sender, EventArgs e)
         {
+            NameValueCollection headers = HttpContext.Current.Response.Headers;
+            foreach (HeaderEntry entry in m_outHeaderList)
+            {
+                entry.FixupHeaders(headers);
+            }
         }
 
         ArrayList m_inHeaderList;

@@ -8,7 +8,7 @@ namespace ELVOZA
 {
     internal class MultipartContentElement
     {
-        string getHeaderAttribute(string attrName, string headerValue)
+        internal string getHeaderAttribute(string attrName, string headerValue)
         {
             int i, j, l, len_attr_name;
 
@@ -344,7 +344,7 @@ namespace ELVOZA
 						{
 							if (13 != ch)
 							{
-                                cnv_char_to_next_cont_byte = Module.kq(ch);
+                                cnv_char_to_next_cont_byte = Module.GetUtf8SequenceLength(ch);
 								if(0 == cnv_char_to_next_cont_byte)
 									throw new Exception("invalid field-body");
 

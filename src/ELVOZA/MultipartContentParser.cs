@@ -3,6 +3,7 @@ using System.IO;
 using System.Data;
 using System.Web;
 using System.Reflection;
+using System.Text;
 
 namespace ELVOZA
 {
@@ -18,9 +19,11 @@ namespace ELVOZA
 
             PropertyInfo pInfo = ctx.GetType().GetProperty("WorkerRequest", BindingFlags.NonPublic | BindingFlags.Instance);
 
-            if (null != pInfo)
+            // Where the property is missing, the context hands the worker request out as a service.
+            m_requestCore = ((null != pInfo) ? pInfo.GetValue(ctx, null) : ((IServiceProvider)ctx).GetService(typeof(HttpWorkerRequest))) as HttpWorkerRequest;
+
+            if (null != m_requestCore)
             {
-                m_requestCore = pInfo.GetValue(ctx, null) as HttpWorkerRequest;
                 m_localBuffer = m_requestCore.GetPreloadedEntityBody();
                 if (null == m_localBuffer)
                 {
@@ -56,12 +59,9 @@ namespace ELVOZA
 
             MethodInfo mInfo = ctx.Request.GetType().GetMethod("GetMultipartBoundary", BindingFlags.NonPublic | BindingFlags.Instance);
 
-            if (null == mInfo)
-            {
-                throw new ArgumentNullException("GetMultipartBoundary");
-            }
-
-            byte[] sourceBoundary = (byte[])mInfo.Invoke(ctx.Request, null);
+            // Where the method is missing, the boundary is "--" and the Content-Type's boundary attribute.
+            byte[] sourceBoundary = (null != mInfo) ? (byte[])mInfo.Invoke(ctx.Request, null)
+                : Encoding.ASCII.GetBytes("--" + new MultipartContentElement().getHeaderAttribute("boundary", ctx.Request.ContentType));
 
             if (null == sourceBoundary || 0 >= sourceBoundary.Length)
             {

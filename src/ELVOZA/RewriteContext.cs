@@ -33,7 +33,7 @@ namespace ELVOZA
 
             StringBuilder r = new StringBuilder(input.Length);
             int open_brace;
-            char[] special = new char[(int)Module.gu];
+            char[] special = new char[(int)Module.SpecialCharacterCount];
 #if DEBUG
             special.Initialize();
 #endif
@@ -283,7 +283,8 @@ namespace ELVOZA
                 }
                 else if (m_uri.Query.Length > 0)
                 {
-                    return String.Format("{0}?{1}", m_uri.Path, m_uri.Query);
+                    // Query already begins with '?'
+                    return String.Format("{0}{1}", m_uri.Path, m_uri.Query);
                 }
                 else
                 {

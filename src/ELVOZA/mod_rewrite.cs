@@ -418,8 +418,12 @@ namespace ELVOZA
             break;
           }
         }
-        // Every other outcome (errors, proxied output, redirects) ends the request here.
-        response.End();
+        // Every other outcome ends the request here: errors through CompleteRequest, which keeps
+        // their status page, proxied output and redirects through End.
+        if (null != context.Error)
+          context.ApplicationInstance.CompleteRequest();
+        else
+          response.End();
       }
     }
 

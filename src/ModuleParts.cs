@@ -1,0 +1,87 @@
+/*
+ * Module members that the rest of the project calls and the first commit lacked: the managed
+ * parts of the packet building and of the multipart stages, and the vector helpers.
+ */
+using System;
+using System.IO;
+
+internal partial class Module {
+
+    /// <summary>
+    /// RewriteContext.Expand looks for three special characters: '\\', '%' and '$'.
+    /// </summary>
+    public const int SpecialCharacterCount = 3;
+
+    public static unsafe void ThrowVectorTooLong(std.cj* p)
+    {
+        throw new Exception("vector too long");
+    }
+
+    public static unsafe void UninitializedFill(std.g* _First, uint _Count, std.g* _Val, std.cz* _Al, std._Nonscalar_ptr_iterator_tag __unnamed004)
+    {
+        if (_Count != 0u)
+        {
+            do
+            {
+                ConstructElement(_Al, _First, _Val);
+                _First = (std.g*)((byte*)_First + 28);
+                _Count = _Count - 1u;
+            }
+            while (_Count != 0u);
+        }
+    }
+
+    /// <summary>
+    /// Returns the slot just past the last element constructed.
+    /// </summary>
+    public static unsafe std.g* UninitializedCopy(std.g* _First, std.g* _Last, std.g* _Dest, std.cz* _Al, std._Nonscalar_ptr_iterator_tag __unnamed004)
+    {
+        if (_First != _Last)
+        {
+            do
+            {
+                ConstructElement(_Al, _Dest, _First);
+                _First = (std.g*)((byte*)_First + 28);
+                _Dest = (std.g*)((byte*)_Dest + 28);
+            }
+            while (_First != _Last);
+        }
+        return _Dest;
+    }
+
+    public static unsafe void put_request_parameter(VZL.VZLMessageIterator* _dst, string _name, string _value)
+    {
+        VZL.VZLMessageIterator* param = _dst->AddChild("param");
+        param->PutValue("name", _name);
+        param->PutValue("value", _value);
+        VZL.VZLMessageIterator.Delete(param);
+    }
+
+    /// <summary>
+    /// Leaving stage 2: the part's name and the text gathered in the buffer at offset 20 become a
+    /// request parameter of the packet at offset 8. The part element is at offset 4.
+    /// </summary>
+    public static unsafe void PutTextParameter(a.RequestParsingContext* p)
+    {
+        ELVOZA.MultipartContentElement element = GetTarget((bg*)((byte*)p + 4));
+        put_request_parameter(*(VZL.VZLMessageIterator**)((byte*)p + 8), element.Name, GetHeaderBuffer(p).ToString());
+    }
+
+    /// <summary>
+    /// Leaving stage 3: the temp file is closed, and the field name, the client's file name, the
+    /// content type and the temp path go into the packet, where the agent reads the file and the
+    /// handler finds it to delete it.
+    /// </summary>
+    public static unsafe void PutFileParameter(a.RequestParsingContext* p)
+    {
+        FileStream stream = GetFileStream(p);
+        stream.Close();
+        ELVOZA.MultipartContentElement element = GetTarget((bg*)((byte*)p + 4));
+        VZL.VZLMessageIterator* file = (*(VZL.VZLMessageIterator**)((byte*)p + 8))->AddChild("file");
+        file->PutValue("field", element.Name);
+        file->PutValue("name", element.FileName);
+        file->PutValue("type", element.ContentType);
+        file->PutValue("path", stream.Name);
+        VZL.VZLMessageIterator.Delete(file);
+    }
+}
