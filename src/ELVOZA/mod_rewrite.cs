@@ -556,7 +556,10 @@ namespace ELVOZA
         }
       }
       webRequest.Accept = headers.Get("Accept");
-      webRequest.Expect = headers.Get("Expect");
+      // The Expect property refuses 100-continue, which the request sends by itself for a body.
+      String expect = headers.Get("Expect");
+      if (0 != String.Compare(expect, "100-continue", true))
+        webRequest.Expect = expect;
       webRequest.Referer = headers.Get("Referer");
       webRequest.UserAgent = headers.Get("User-Agent");
 
