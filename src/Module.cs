@@ -507,8 +507,8 @@ internal partial class Module {
         {
             if (stage == 3)
             {
-                // PutFileParameter runs before the handle target is cleared, so it can still reach the file
-                // stream through the handle at offset 16.
+                // PutFileParameter runs before the handle target is cleared, so it can still reach
+                // the file stream through the handle at offset 16.
                 PutFileParameter(p);
                 GCHandle streamHandle = (GCHandle)new IntPtr(*(int*)((byte*)p + 16));
                 streamHandle.Target = null;
@@ -516,8 +516,8 @@ internal partial class Module {
         }
         else
         {
-            // PutTextParameter runs before the handle target is cleared, so it can still reach the header buffer
-            // through the handle at offset 20.
+            // PutTextParameter runs before the handle target is cleared, so it can still reach the
+            // header buffer through the handle at offset 20.
             PutTextParameter(p);
             GCHandle headersHandle = (GCHandle)new IntPtr(*(int*)((byte*)p + 20));
             headersHandle.Target = null;
@@ -1071,8 +1071,8 @@ internal partial class Module {
         {
             return false;
         }
-        // 153391689 is the largest count whose size times 28 still fits in 32 bits. ThrowVectorTooLong handles
-        // larger requests before the multiplication can overflow.
+        // 153391689 is the largest count whose size times 28 still fits in 32 bits.
+        // ThrowVectorTooLong handles larger requests before the multiplication can overflow.
         if (153391689u < _Capacity)
         {
             ThrowVectorTooLong(p);
