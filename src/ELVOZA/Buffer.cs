@@ -46,7 +46,6 @@ namespace ELVOZA
                 {
                     break;
                 }
-                found = 0;
             }
 
             data = new byte[start];
