@@ -31,8 +31,11 @@ nginx -p "$run" -c "$run/nginx.conf" &
 pids="$pids $!"
 
 for i in $(seq 1 120); do
-  curl -s -o /dev/null "http://127.0.0.1:$port/" && break
-  sleep 0.5
+  # nginx answers 502 until fastcgi-mono-server4 listens
+  case $(curl -s -o /dev/null -w '%{http_code}' "http://127.0.0.1:$port/") in
+    000|502) sleep 0.5 ;;
+    *) break ;;
+  esac
 done
 echo "ELVOZA serving http://127.0.0.1:$port/"
 wait

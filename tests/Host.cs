@@ -61,7 +61,8 @@ public sealed class Host : IDisposable
 
     public void StopDirector()
     {
-        Run("pkill", "-f \"Director.exe " + Pipe + "\"").WaitForExit();
+        // waits until the Director is gone, so no request reaches it on its way out
+        Run("bash", String.Format("-c 'pkill -f \"Director.exe {0}\"; while pgrep -f \"Director.exe {0}\"; do sleep 0.1; done'", Pipe)).WaitForExit();
     }
 
     static int FreePort()
