@@ -92,8 +92,12 @@ public sealed class Host : IDisposable
                 context.Request.InputStream.CopyTo(output);
                 context.Response.StatusCode = ("/missing" == context.Request.Url.AbsolutePath) ? 404 : 200;
                 context.Response.AddHeader("X-Backend", "yes");
-                context.Response.OutputStream.Write(output.ToArray(), 0, (int)output.Length);
-                context.Response.Close();
+                try
+                {
+                    context.Response.OutputStream.Write(output.ToArray(), 0, (int)output.Length);
+                    context.Response.Close();
+                }
+                catch (IOException) { } // the proxy gave up on /slow
             });
         }
     }

@@ -34,6 +34,7 @@ public class ProxyTests
     {
         Assert.Equal(404, m_host.Send("/proxy/missing").Status);
         Assert.Equal(502, m_host.Send("/proxy/slow").Status);
+        Assert.Equal(502, m_host.Send("/proxy/slow").Status);
         Assert.Equal(200, m_host.Send("/proxy/after").Status);
         Reply reply = m_host.Send("/tls/x");
         Assert.Equal(500, reply.Status);

@@ -755,7 +755,9 @@ namespace ELVOZA
             }
             case WebExceptionStatus.Timeout:
             {
-              // A back-end timeout is reported to the client as 502 Bad Gateway.
+              // A back-end timeout is reported to the client as 502 Bad Gateway. Its connection is
+              // closed, or it stays taken and later requests to the back end time out waiting.
+              proxyRequest.ServicePoint.CloseConnectionGroup(proxyRequest.ConnectionGroupName);
               context.AddError(new HttpException(502, "Bad Gateway", e));
               break;
             }
