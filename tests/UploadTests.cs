@@ -44,6 +44,21 @@ public class UploadTests
     }
 
     [Fact]
+    public void ConcurrentUploadsKeepTheirOwnParts()
+    {
+        string file = new string('x', 100000);
+        Reply[] replies = new Reply[6];
+        System.Threading.Tasks.Parallel.For(0, replies.Length, i => replies[i] = Post(
+            "--XYZ\r\nContent-Disposition: form-data; name=\"n\"\r\n\r\n" + i + "\r\n--XYZ\r\nContent-Disposition: form-data; name=\"f\"; filename=\"f" + i + "\"\r\n\r\n" + file + "\r\n--XYZ--\r\n"));
+        for (int i = 0; i < replies.Length; ++i)
+        {
+            Assert.Contains("param: n=" + i + "\n", replies[i].Text);
+            Assert.Contains("file: f, f" + i + ", , 100000 bytes\n", replies[i].Text);
+        }
+        Assert.Empty(TempFiles());
+    }
+
+    [Fact]
     public void MalformedBodiesGiveAnErrorPage()
     {
         Reply reply = Post("--WRONG\r\nContent-Disposition: form-data; name=\"a\"\r\n\r\n1\r\n--WRONG--\r\n");

@@ -1006,14 +1006,14 @@ namespace ELVOZA
     private String [] m_RequestFiles;
 
     /// <summary>
-    /// Returns true, so ASP.NET may reuse one instance for many requests; per-request fields are
-    /// reset at the end of ProcessRequest.
+    /// Returns false: the packet and the request files are per-request fields, and a host may hand
+    /// one reusable instance to concurrent requests.
     /// </summary>
     public virtual bool IsReusable
     {
       get
       {
-        return true;
+        return false;
       }
     }
   }
