@@ -110,7 +110,10 @@ public sealed class Host : IDisposable
         request.KeepAlive = false;
         request.Timeout = 60000;
         foreach (string header in headers)
-            request.Headers.Add(header);
+            if ("Transfer-Encoding: chunked" == header)
+                request.SendChunked = true;
+            else
+                request.Headers.Add(header);
         if (null != body)
         {
             request.ContentType = contentType;

@@ -27,6 +27,10 @@ public class ProxyTests
         reply = m_host.Send("/proxy/get");
         Assert.Equal(200, reply.Status);
         Assert.StartsWith("GET\n", reply.Text);
+
+        reply = m_host.Send("/proxy/chunked", "POST", Encoding.UTF8.GetBytes("chunked body"), "text/plain", "Transfer-Encoding: chunked");
+        Assert.Equal(200, reply.Status);
+        Assert.EndsWith("--\nchunked body", reply.Text);
     }
 
     [Fact]

@@ -23,6 +23,8 @@ public class RewriteTests
         Assert.Contains("query n=abc\nquery s=127.0.0.1\nquery z=9\n", text);
         Assert.Contains("query case=1\n", Page("/case/x"));
         Assert.Contains("query neg=1\n", Page("/neg/x"));
+        Assert.Contains("query pct=a b$\n", Page("/pct"));
+        // no rule matches, the one with an invalid pattern included
         Assert.Equal(404, m_host.Send("/neg/keep").Status);
     }
 
@@ -76,5 +78,11 @@ public class RewriteTests
         Page("/old/logged");
         Assert.Contains(Directory.GetFiles(m_host.Temp, "tmp*.tmp"),
             file => File.ReadAllText(file).Contains("RewriteRules lead to /echo.ashx?n=logged&s=127.0.0.1 \r\n"));
+
+        // concurrent requests each log their own whole line once
+        m_host.Run("bash", "-c 'seq 0 999 | xargs -P 100 -I{} curl -s -o /dev/null " + m_host.Url + "/old/many{}'").WaitForExit();
+        string[] lines = Directory.GetFiles(m_host.Temp, "tmp*.tmp").SelectMany(file => File.ReadAllLines(file)).ToArray();
+        for (int i = 0; i < 1000; ++i)
+            Assert.Single(lines, "RewriteRules lead to /echo.ashx?n=many" + i + "&s=127.0.0.1 ");
     }
 }

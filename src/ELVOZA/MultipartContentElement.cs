@@ -103,7 +103,7 @@ namespace ELVOZA
                                 else
                                 {
                                     j = i;
-                                    while (headerValue[j] != ' ')
+                                    while (headerValue[j] != ' ' && headerValue[j] != ';')
                                     {
                                         ++j;
                                         if (j >= l) break;

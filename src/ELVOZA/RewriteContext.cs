@@ -125,6 +125,11 @@ namespace ELVOZA
                                 r.Append(m_match.Groups[groupnum].Value);
                             }
                         }
+                        else
+                        {
+                            // not a meta, such as the '%' of "%20": keep it
+                            r.Append(input[p]);
+                        }
                     }
 
                     p = p + 1;
@@ -159,7 +164,8 @@ namespace ELVOZA
             }
             catch (System.Exception)
             {
-                // Ignore invalid patterns
+                // Ignore invalid patterns: the rule does not apply
+                return 0;
             }
 
             // Check for the dash in the replacement condition
@@ -183,7 +189,7 @@ namespace ELVOZA
                 }
                 if (m_uri.Query.Length > 0)
                 {
-                    m_uri.Query = m_uri.Query + "&" + qs;
+                    m_uri.Query = m_uri.Query.Substring(1) + "&" + qs;
                 }
                 else
                 {
@@ -309,7 +315,7 @@ namespace ELVOZA
                     m_uri.Scheme = string.Empty;
 
                     // ensure that it starts using '/'
-                    if ('/' != value[0])
+                    if (0 == value.Length || '/' != value[0])
                     {
                         value = "/" + value;
                     }

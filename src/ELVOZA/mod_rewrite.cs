@@ -9,6 +9,7 @@ using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Web;
 using System.Xml;
@@ -314,8 +315,10 @@ namespace ELVOZA
 
   /// <summary>
   /// Appends one line, UTF-8 encoded and followed by CR LF, to a log file that all callers in the
-  /// process share. The stream is flushed after every line so the text is on disk at once.
+  /// process share, one caller at a time. The stream is flushed after every line so the text is
+  /// on disk at once.
   /// </summary>
+  [MethodImpl(MethodImplOptions.Synchronized)]
   public static void log(string line)
   {
     if (s_logFile == null)
@@ -446,14 +449,13 @@ namespace ELVOZA
             // If rule has chain flag set, skip the rules chained to it.
             if (rule.CheckFlag(RuleFlags.RULEFLAG_CHAIN))
             {
-              // Skips the rules after a failed chained rule while they also carry the chain flag.
-              // At the first rule without it, i steps back one so that continue lands on that
-              // rule. For example, with rules A(C), B(C), D, if A fails, D is evaluated next.
+              // Skips the rules after a failed chained rule while they also carry the chain flag,
+              // and the first rule without it, which ends the chain. For example, with rules
+              // A(C), B(C), D, E, if A fails, E is evaluated next.
               while (++i < count)
               {
                 if (!(m_rulesList[i] as RewriteRule).CheckFlag(RuleFlags.RULEFLAG_CHAIN))
                 {
-                  --i;
                   break;
                 }
               }
@@ -579,7 +581,10 @@ namespace ELVOZA
       }
       webRequest.ContentType = headers.Get("Content-Type");
 
-      webRequest.TransferEncoding = headers.Get("Transfer-Encoding");
+      // The TransferEncoding property refuses "chunked"; the body is sent with its length.
+      String transferEncoding = headers.Get("Transfer-Encoding");
+      if (0 != String.Compare(transferEncoding, "chunked", true))
+        webRequest.TransferEncoding = transferEncoding;
 
       webRequest.Method = httpRequest.HttpMethod;
       String http = httpRequest.ServerVariables["SERVER_PROTOCOL"];
@@ -823,7 +828,8 @@ namespace ELVOZA
             if (name.Length != 0) 
             {
               // Text after the first '=' is the flag's value. For example, "S=2" gives name "S"
-              // and value "2".
+              // and value "2"; a flag without '=' has none.
+              value = null;
               int wherevalue = name.IndexOf('=');
               if (wherevalue > 0) 
               {
@@ -841,7 +847,7 @@ namespace ELVOZA
         {        
           string attrval = attrib.InnerText;
           // A leading '!' sets RULEFLAG_NOTMATCH and is removed from the stored pattern.
-          if (attrval[0] == '!') 
+          if (attrval.Length > 0 && attrval[0] == '!') 
           {
   						currentRule.SetFlag(RuleFlags.RULEFLAG_NOTMATCH);
 						  currentRule.Pattern = attrval.Substring(1);
