@@ -34,22 +34,22 @@ internal partial class Module {
     public static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void LockWideStreamBuffer(std.ag* p0);
+    public static extern unsafe void LockWideStreamBuffer(std.wstreambuf* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ag* GetWideStreamBuffer(std.bb* p0);
+    public static extern unsafe std.wstreambuf* GetWideStreamBuffer(std.wios* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void LockStreamBuffer(std.ae* p0);
+    public static extern unsafe void LockStreamBuffer(std.streambuf* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ae* GetStreamBuffer(std.ba* p0);
+    public static extern unsafe std.streambuf* GetStreamBuffer(std.ios* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void UnlockWideStreamBuffer(std.ag* p0);
+    public static extern unsafe void UnlockWideStreamBuffer(std.wstreambuf* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void UnlockStreamBuffer(std.ae* p0);
+    public static extern unsafe void UnlockStreamBuffer(std.streambuf* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyLockit(std._Lockit* p0);
@@ -84,52 +84,52 @@ internal partial class Module {
     public static extern unsafe uint GetWideCharTypeCategory(std.locale.facet** p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void DestroyString(std.g* p0);
+    public static extern unsafe void DestroyString(std.@string* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.g* AppendString(std.g* p0, std.g* p1);
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SpecialName]
-    [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.g* ConstructString(std.g* p0, std.g* p1);
+    public static extern unsafe std.@string* AppendString(std.@string* p0, std.@string* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.g* ConstructString(std.g* p0, sbyte* p1);
+    public static extern unsafe std.@string* ConstructString(std.@string* p0, std.@string* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.g* ConstructString(std.g* p0, uint p1, sbyte p2);
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.g* AppendString(std.g* p0, sbyte* p1);
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.g* AppendString(std.g* p0, sbyte p1);
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void DestroyWideString(std.av* p0);
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.av* AppendWideString(std.av* p0, std.av* p1);
+    public static extern unsafe std.@string* ConstructString(std.@string* p0, sbyte* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.av* ConstructWideString(std.av* p0, std.av* p1);
+    public static extern unsafe std.@string* ConstructString(std.@string* p0, uint p1, sbyte p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe std.@string* AppendString(std.@string* p0, sbyte* p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe std.@string* AppendString(std.@string* p0, sbyte p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void DestroyWideString(std.wstring* p0);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe std.wstring* AppendWideString(std.wstring* p0, std.wstring* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.av* ConstructWideString(std.av* p0, ushort* p1);
+    public static extern unsafe std.wstring* ConstructWideString(std.wstring* p0, std.wstring* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.av* ConstructWideString(std.av* p0, uint p1, ushort p2);
+    public static extern unsafe std.wstring* ConstructWideString(std.wstring* p0, ushort* p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SpecialName]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe std.wstring* ConstructWideString(std.wstring* p0, uint p1, ushort p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.av* AppendWideString(std.av* p0, ushort* p1);
+    public static extern unsafe std.wstring* AppendWideString(std.wstring* p0, ushort* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.av* AppendWideString(std.av* p0, ushort p1);
+    public static extern unsafe std.wstring* AppendWideString(std.wstring* p0, ushort p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
@@ -145,17 +145,17 @@ internal partial class Module {
     public static extern unsafe void DestroyException(exception* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.w* FlushWideOutput(std.w* p0);
+    public static extern unsafe std.wostream* FlushWideOutput(std.wostream* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.w* GetWideTiedStream(std.bb* p0);
+    public static extern unsafe std.wostream* GetWideTiedStream(std.wios* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool IsGood(std.ios_base* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void FinishWideOutput(std.w* p0);
+    public static extern unsafe void FinishWideOutput(std.wostream* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -163,55 +163,55 @@ internal partial class Module {
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
-    public static extern unsafe bool PrepareInput(std.y* p0, bool p1);
+    public static extern unsafe bool PrepareInput(std.istream* p0, bool p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
-    public static extern unsafe bool PrepareWideInput(std.z* p0, bool p1);
+    public static extern unsafe bool PrepareWideInput(std.wistream* p0, bool p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.x* FlushOutput(std.x* p0);
+    public static extern unsafe std.ostream* FlushOutput(std.ostream* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.x* GetTiedStream(std.ba* p0);
+    public static extern unsafe std.ostream* GetTiedStream(std.ios* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void FinishOutput(std.x* p0);
+    public static extern unsafe void FinishOutput(std.ostream* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int Width(std.ios_base* p0, int p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void SetState(std.ba* p0, int p1, bool p2);
+    public static extern unsafe void SetState(std.ios* p0, int p1, bool p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SyncStreamBuffer(std.ae* p0);
+    public static extern unsafe int SyncStreamBuffer(std.streambuf* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.g* AppendCharacters(std.g* p0, uint p1, sbyte p2);
+    public static extern unsafe std.@string* AppendCharacters(std.@string* p0, uint p1, sbyte p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte ToCharType(int* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
-    public static extern unsafe bool IsCharType(std.q* p0, short p1, sbyte p2);
+    public static extern unsafe bool IsCharType(std.ctype_char* p0, short p1, sbyte p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool EqualIntType(int* p0, int* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int PeekChar(std.ae* p0);
+    public static extern unsafe int PeekChar(std.streambuf* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe uint StringSize(std.g* p0);
+    public static extern unsafe uint StringSize(std.@string* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int Width(std.ios_base* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.g* EraseString(std.g* p0, uint p1, uint p2);
+    public static extern unsafe std.@string* EraseString(std.@string* p0, uint p1, uint p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyLocale(std.locale* p0);
@@ -220,85 +220,85 @@ internal partial class Module {
     public static extern unsafe std.locale* GetLocale(std.ios_base* p0, std.locale* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe uint StringLength(std.g* p0);
+    public static extern unsafe uint StringLength(std.@string* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int AdvanceChar(std.ae* p0);
+    public static extern unsafe int AdvanceChar(std.streambuf* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int CharTraitsLength(sbyte* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* CharAt(std.g* p0, uint p1);
+    public static extern unsafe sbyte* CharAt(std.@string* p0, uint p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte GetFill(std.ba* p0);
+    public static extern unsafe sbyte GetFill(std.ios* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int PutChar(std.ae* p0, sbyte p1);
+    public static extern unsafe int PutChar(std.streambuf* p0, sbyte p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int GetFlags(std.ios_base* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void SetWideState(std.bb* p0, int p1, bool p2);
+    public static extern unsafe void SetWideState(std.wios* p0, int p1, bool p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe ushort PeekWideChar(std.ag* p0);
+    public static extern unsafe ushort PeekWideChar(std.wstreambuf* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.av* AppendWideCharacters(std.av* p0, uint p1, ushort p2);
+    public static extern unsafe std.wstring* AppendWideCharacters(std.wstring* p0, uint p1, ushort p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe ushort ToWideCharType(ushort* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
-    public static extern unsafe bool IsWideCharType(std.u* p0, short p1, ushort p2);
+    public static extern unsafe bool IsWideCharType(std.ctype_wchar* p0, short p1, ushort p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool EqualWideIntType(ushort* p0, ushort* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe ushort TakeWideChar(std.ag* p0);
+    public static extern unsafe ushort TakeWideChar(std.wstreambuf* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe uint WideStringSize(std.av* p0);
+    public static extern unsafe uint WideStringSize(std.wstring* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.av* EraseWideString(std.av* p0, uint p1, uint p2);
+    public static extern unsafe std.wstring* EraseWideString(std.wstring* p0, uint p1, uint p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe uint WideStringLength(std.av* p0);
+    public static extern unsafe uint WideStringLength(std.wstring* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe ushort AdvanceWideChar(std.ag* p0);
+    public static extern unsafe ushort AdvanceWideChar(std.wstreambuf* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe ushort ToWideIntType(ushort* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe ushort* WideCharAt(std.av* p0, uint p1);
+    public static extern unsafe ushort* WideCharAt(std.wstring* p0, uint p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe ushort GetWideFill(std.bb* p0);
+    public static extern unsafe ushort GetWideFill(std.wios* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe ushort PutWideChar(std.ag* p0, ushort p1);
+    public static extern unsafe ushort PutWideChar(std.wstreambuf* p0, ushort p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte Widen(std.ba* p0, sbyte p1);
+    public static extern unsafe sbyte Widen(std.ios* p0, sbyte p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe ushort WidenWide(std.bb* p0, sbyte p1);
+    public static extern unsafe ushort WidenWide(std.wios* p0, sbyte p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe exception* ConstructException(exception* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* CStr(std.g* p0);
+    public static extern unsafe sbyte* CStr(std.@string* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void WeakRelease(boost.detail.sp_counted_base* p0);
@@ -311,16 +311,16 @@ internal partial class Module {
     public static extern unsafe ELVOZAPipe* ConstructPipe(ELVOZAPipe* p0, int p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int StringToInteger(std.g* p0);
+    public static extern unsafe int StringToInteger(std.@string* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* StringData(std.g* p0);
+    public static extern unsafe sbyte* StringData(std.@string* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* @new(uint p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.g* AssignString(std.g* p0, std.g* p1);
+    public static extern unsafe std.@string* AssignString(std.@string* p0, std.@string* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -330,7 +330,7 @@ internal partial class Module {
     public static extern unsafe void StartEventLoop(VZL.VZLEventLoopPipePrototype* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.g* GetPipeName(VZL.VZLNamedPipePrototype* p0, std.g* p1);
+    public static extern unsafe std.@string* GetPipeName(VZL.VZLNamedPipePrototype* p0, std.@string* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int RunEventLoop(VZL.VZLEventLoopPipePrototype* p0, int p1);
@@ -361,7 +361,7 @@ internal partial class Module {
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.g* ConstructString(std.g* p0);
+    public static extern unsafe std.@string* ConstructString(std.@string* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* DeletePipe(ELVOZAPipe* p0, uint p1);
@@ -374,52 +374,52 @@ internal partial class Module {
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
-    public static extern unsafe bool StringEquals(std.g* p0, std.g* p1);
+    public static extern unsafe bool StringEquals(std.@string* p0, std.@string* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int ReceiveMessage(VZL.VZLIOPipePrototype* p0, VZL.VZLMessage** p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
-    public static extern unsafe bool IsStringEmpty(std.g* p0);
+    public static extern unsafe bool IsStringEmpty(std.@string* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SendMessage(VZL.VZLIOPipePrototype* p0, VZL.VZLMessage* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void generateID(std.g* p0);
+    public static extern unsafe void generateID(std.@string* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void TidyString(std.g* p0);
+    public static extern unsafe void TidyString(std.@string* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe uint StringCapacity(std.g* p0);
+    public static extern unsafe uint StringCapacity(std.@string* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyConnectivityInfo(VZL.VZLConnectivityInfo* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.g* GetStringStreamText(std.cq* p0, std.g* p1);
+    public static extern unsafe std.@string* GetStringStreamText(std.stringstream* p0, std.@string* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.x* WriteText(std.x* p0, sbyte* p1);
+    public static extern unsafe std.ostream* WriteText(std.ostream* p0, sbyte* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.x* WriteInteger(std.x* p0, int p1);
+    public static extern unsafe std.ostream* WriteInteger(std.ostream* p0, int p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.cq* ConstructStringStream(std.cq* p0, int p1, int p2);
+    public static extern unsafe std.stringstream* ConstructStringStream(std.stringstream* p0, int p1, int p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetBlocking(VZL.VZLBufferedPipePrototype* p0, bool p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe VZL.VZLConnectivityInfo* ConstructConnectivityInfo(VZL.VZLConnectivityInfo* p0, std.g* p1, std.g* p2, int p3);
+    public static extern unsafe VZL.VZLConnectivityInfo* ConstructConnectivityInfo(VZL.VZLConnectivityInfo* p0, std.@string* p1, std.@string* p2, int p3);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.g* TrimString(std.g* p0);
+    public static extern unsafe std.@string* TrimString(std.@string* p0);
 
     [SpecialName]
     public static unsafe boost.detail.shared_count* AssignSharedCount(boost.detail.shared_count* p, boost.detail.shared_count* r)
@@ -590,20 +590,20 @@ internal partial class Module {
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe bool IsSentryOk(std.w.sentry* p)
+    public static unsafe bool IsSentryOk(std.wostream.sentry* p)
     {
         // The sentry's success flag is the byte at offset 4.
         return *((byte*)p + 4) != 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe bool IsSentryOk(std.y.sentry* p)
+    public static unsafe bool IsSentryOk(std.istream.sentry* p)
     {
         return *((byte*)p + 4) != 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe bool IsSentryOk(std.z.sentry* p)
+    public static unsafe bool IsSentryOk(std.wistream.sentry* p)
     {
         return *((byte*)p + 4) != 0;
     }
@@ -712,7 +712,7 @@ internal partial class Module {
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe bool IsSentryOk(std.x.sentry* p)
+    public static unsafe bool IsSentryOk(std.ostream.sentry* p)
     {
         return *((byte*)p + 4) != 0;
     }
@@ -752,7 +752,7 @@ internal partial class Module {
     public static unsafe sbyte* GetErrorMessage(std.logic_error* p)
     {
         // The message string sits 12 bytes into the logic_error object, after the exception base.
-        return CStr((std.g*)((byte*)p + 12));
+        return CStr((std.@string*)((byte*)p + 12));
     }
 
     public static unsafe void DestroySharedCount(boost.detail.shared_count* p)
@@ -788,7 +788,7 @@ internal partial class Module {
     }
 
     [SpecialName]
-    public static unsafe boost.bz* CopySharedPointer(boost.bz* p, boost.bz* r)
+    public static unsafe boost.shared_ptr* CopySharedPointer(boost.shared_ptr* p, boost.shared_ptr* r)
     {
         *(int*)p = *(int*)r;
         // The second word is the count block. The object pointer in the first word is copied as it
@@ -802,7 +802,7 @@ internal partial class Module {
         return p;
     }
 
-    public static unsafe string ToManagedString(std.g* s)
+    public static unsafe string ToManagedString(std.@string* s)
     {
         // The native string is read as ANSI with the system code page, and reading stops at the
         // first zero byte.
@@ -893,7 +893,7 @@ internal partial class Module {
         return new StringBuilder(_scriptName).Append(rest.Substring(slash)).ToString();
     }
 
-    public static unsafe void WriteResponse(std.g* source, HttpResponse response)
+    public static unsafe void WriteResponse(std.@string* source, HttpResponse response)
     {
         // The length is taken from StringLength and the bytes are copied raw, so embedded zero
         // bytes reach the response too.
@@ -905,28 +905,28 @@ internal partial class Module {
     }
 
     [SpecialName]
-    public static unsafe VZL.cf* ConstructMessagePointer(VZL.cf* p, VZL.VZLMessage* _Ptr)
+    public static unsafe VZL.MessagePointer* ConstructMessagePointer(VZL.MessagePointer* p, VZL.VZLMessage* _Ptr)
     {
         *(int*)p = (int)_Ptr;
         return p;
     }
 
-    public static unsafe VZL.VZLMessage* GetMessagePointer(VZL.cf* p)
+    public static unsafe VZL.VZLMessage* GetMessagePointer(VZL.MessagePointer* p)
     {
         return (VZL.VZLMessage*)*(int*)p;
     }
 
-    public static unsafe VZL.VZLMessage* DereferenceMessagePointer(VZL.cf* p)
+    public static unsafe VZL.VZLMessage* DereferenceMessagePointer(VZL.MessagePointer* p)
     {
         return (VZL.VZLMessage*)*(int*)p;
     }
 
-    public static unsafe VZL.VZLMessage* MessagePointerTarget(VZL.cf* p)
+    public static unsafe VZL.VZLMessage* MessagePointerTarget(VZL.MessagePointer* p)
     {
         return (VZL.VZLMessage*)*(int*)p;
     }
 
-    public static unsafe VZL.VZLMessage* ReleaseMessagePointer(VZL.cf* p)
+    public static unsafe VZL.VZLMessage* ReleaseMessagePointer(VZL.MessagePointer* p)
     {
         // Ownership passes to the caller: the slot is cleared so this holder will not free the
         // message.
@@ -936,28 +936,28 @@ internal partial class Module {
     }
 
     [SpecialName]
-    public static unsafe std.ck* ConstructIteratorPointer(std.ck* p, VZL.VZLMessageIterator* _Ptr)
+    public static unsafe std.auto_ptr* ConstructIteratorPointer(std.auto_ptr* p, VZL.VZLMessageIterator* _Ptr)
     {
         *(int*)p = (int)_Ptr;
         return p;
     }
 
-    public static unsafe VZL.VZLMessageIterator* GetIteratorPointer(std.ck* p)
+    public static unsafe VZL.VZLMessageIterator* GetIteratorPointer(std.auto_ptr* p)
     {
         return (VZL.VZLMessageIterator*)*(int*)p;
     }
 
-    public static unsafe VZL.VZLMessageIterator* DereferenceIteratorPointer(std.ck* p)
+    public static unsafe VZL.VZLMessageIterator* DereferenceIteratorPointer(std.auto_ptr* p)
     {
         return (VZL.VZLMessageIterator*)*(int*)p;
     }
 
-    public static unsafe VZL.VZLMessageIterator* IteratorPointerTarget(std.ck* p)
+    public static unsafe VZL.VZLMessageIterator* IteratorPointerTarget(std.auto_ptr* p)
     {
         return (VZL.VZLMessageIterator*)*(int*)p;
     }
 
-    public static unsafe VZL.VZLMessageIterator* ReleaseIteratorPointer(std.ck* p)
+    public static unsafe VZL.VZLMessageIterator* ReleaseIteratorPointer(std.auto_ptr* p)
     {
         // Ownership of the iterator passes to the caller, and the slot is cleared.
         int iterator = *(int*)p;
@@ -970,7 +970,7 @@ internal partial class Module {
     /// allocator takes up offset 0.
     /// </summary>
     [SpecialName]
-    public static unsafe std.cj* ConstructVector(std.cj* p)
+    public static unsafe std.vector* ConstructVector(std.vector* p)
     {
         *(int*)((byte*)p + 4) = 0;
         *(int*)((byte*)p + 8) = 0;
@@ -978,14 +978,14 @@ internal partial class Module {
         return p;
     }
 
-    public static unsafe void DestroyVector(std.cj* p)
+    public static unsafe void DestroyVector(std.vector* p)
     {
         uint first = (uint)(*(int*)((byte*)p + 4));
         if (first != 0u)
         {
             // Each string is destroyed before the block is freed. The three pointers are then
             // zeroed, so an empty vector is all zeros.
-            DestroyRange((std.g*)first, (std.g*)*(int*)((byte*)p + 8), (std.cz*)p, default(std._Nonscalar_ptr_iterator_tag));
+            DestroyRange((std.@string*)first, (std.@string*)*(int*)((byte*)p + 8), (std.allocator*)p, default(std._Nonscalar_ptr_iterator_tag));
             delete((void*)*(int*)((byte*)p + 4));
         }
         *(int*)((byte*)p + 4) = 0;
@@ -993,19 +993,19 @@ internal partial class Module {
         *(int*)((byte*)p + 12) = 0;
     }
 
-    public static unsafe std.cj.iterator* VectorBegin(std.cj* p, std.cj.iterator* r)
+    public static unsafe std.vector.iterator* VectorBegin(std.vector* p, std.vector.iterator* r)
     {
         *(int*)r = *(int*)((byte*)p + 4);
         return r;
     }
 
-    public static unsafe std.cj.iterator* VectorEnd(std.cj* p, std.cj.iterator* r)
+    public static unsafe std.vector.iterator* VectorEnd(std.vector* p, std.vector.iterator* r)
     {
         *(int*)r = *(int*)((byte*)p + 8);
         return r;
     }
 
-    public static unsafe uint VectorSize(std.cj* p)
+    public static unsafe uint VectorSize(std.vector* p)
     {
         uint first = (uint)(*(int*)((byte*)p + 4));
         int count;
@@ -1022,30 +1022,30 @@ internal partial class Module {
         return (uint)count;
     }
 
-    public static unsafe std.g* DereferenceIterator(std.cj.iterator* p)
+    public static unsafe std.@string* DereferenceIterator(std.vector.iterator* p)
     {
-        return (std.g*)*(int*)p;
+        return (std.@string*)*(int*)p;
     }
 
-    public static unsafe std.cj.iterator* IncrementIterator(std.cj.iterator* p)
+    public static unsafe std.vector.iterator* IncrementIterator(std.vector.iterator* p)
     {
         *(int*)p = *(int*)p + 28;
         return p;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe bool IteratorsDiffer(std.cj.const_iterator* p, std.cj.const_iterator* _Right)
+    public static unsafe bool IteratorsDiffer(std.vector.const_iterator* p, std.vector.const_iterator* _Right)
     {
         return *(int*)p != *(int*)_Right;
     }
 
     [SpecialName]
-    public static unsafe std.cz* ConstructAllocator(std.cz* p)
+    public static unsafe std.allocator* ConstructAllocator(std.allocator* p)
     {
         return p;
     }
 
-    public static unsafe uint VectorCapacity(std.cj* p)
+    public static unsafe uint VectorCapacity(std.vector* p)
     {
         uint first = (uint)(*(int*)((byte*)p + 4));
         int count;
@@ -1061,7 +1061,7 @@ internal partial class Module {
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe bool AllocateVector(std.cj* p, uint _Capacity)
+    public static unsafe bool AllocateVector(std.vector* p, uint _Capacity)
     {
         *(int*)((byte*)p + 4) = 0;
         *(int*)((byte*)p + 8) = 0;
@@ -1085,12 +1085,12 @@ internal partial class Module {
         return true;
     }
 
-    public static unsafe void TidyVector(std.cj* p)
+    public static unsafe void TidyVector(std.vector* p)
     {
         uint first = (uint)(*(int*)((byte*)p + 4));
         if (first != 0u)
         {
-            DestroyRange((std.g*)first, (std.g*)*(int*)((byte*)p + 8), (std.cz*)p, default(std._Nonscalar_ptr_iterator_tag));
+            DestroyRange((std.@string*)first, (std.@string*)*(int*)((byte*)p + 8), (std.allocator*)p, default(std._Nonscalar_ptr_iterator_tag));
             delete((void*)*(int*)((byte*)p + 4));
         }
         *(int*)((byte*)p + 4) = 0;
@@ -1098,150 +1098,150 @@ internal partial class Module {
         *(int*)((byte*)p + 12) = 0;
     }
 
-    public static unsafe std.g* FillVector(std.cj* p, std.g* _Ptr, uint _Count, std.g* _Val)
+    public static unsafe std.@string* FillVector(std.vector* p, std.@string* _Ptr, uint _Count, std.@string* _Val)
     {
-        UninitializedFill(_Ptr, _Count, _Val, (std.cz*)p, default(std._Nonscalar_ptr_iterator_tag));
+        UninitializedFill(_Ptr, _Count, _Val, (std.allocator*)p, default(std._Nonscalar_ptr_iterator_tag));
         // Returns the slot just past the filled range: _Count elements of 28 bytes each.
-        return (std.g*)((byte*)_Ptr + _Count * 28u);
+        return (std.@string*)((byte*)_Ptr + _Count * 28u);
     }
 
     [SpecialName]
-    public static unsafe std.da* ConstructAllocatorBase(std.da* p, std.cz* _Al)
+    public static unsafe std._Vector_val* ConstructAllocatorBase(std._Vector_val* p, std.allocator* _Al)
     {
         return p;
     }
 
     [SpecialName]
-    public static unsafe std.cj.iterator* ConstructIterator(std.cj.iterator* p, std.g* _Ptr)
+    public static unsafe std.vector.iterator* ConstructIterator(std.vector.iterator* p, std.@string* _Ptr)
     {
         *(int*)p = (int)_Ptr;
         return p;
     }
 
-    public static unsafe std.g* DereferenceIterator(std.cj.const_iterator* p)
+    public static unsafe std.@string* DereferenceIterator(std.vector.const_iterator* p)
     {
-        return (std.g*)*(int*)p;
+        return (std.@string*)*(int*)p;
     }
 
     [SpecialName]
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe bool IteratorsEqual(std.cj.const_iterator* p, std.cj.const_iterator* _Right)
+    public static unsafe bool IteratorsEqual(std.vector.const_iterator* p, std.vector.const_iterator* _Right)
     {
         return *(int*)p == *(int*)_Right;
     }
 
     [SpecialName]
-    public static unsafe std.cz* ConstructAllocator(std.cz* p, std.cz* __unnamed000)
+    public static unsafe std.allocator* ConstructAllocator(std.allocator* p, std.allocator* __unnamed000)
     {
         return p;
     }
 
-    public static unsafe void Deallocate(std.cz* p, std.g* _Ptr, uint __unnamed001)
+    public static unsafe void Deallocate(std.allocator* p, std.@string* _Ptr, uint __unnamed001)
     {
         delete((void*)_Ptr);
     }
 
-    public static unsafe std.g* Allocate(std.cz* p, uint _Count)
+    public static unsafe std.@string* Allocate(std.allocator* p, uint _Count)
     {
-        return (std.g*)@new(_Count * 28u);
+        return (std.@string*)@new(_Count * 28u);
     }
 
-    public static unsafe uint VectorMaxSize(std.cj* p)
+    public static unsafe uint VectorMaxSize(std.vector* p)
     {
         return 153391689u;
     }
 
-    public static unsafe void DestroyVectorRange(std.cj* p, std.g* _First, std.g* _Last)
+    public static unsafe void DestroyVectorRange(std.vector* p, std.@string* _First, std.@string* _Last)
     {
-        DestroyRange(_First, _Last, (std.cz*)p, default(std._Nonscalar_ptr_iterator_tag));
+        DestroyRange(_First, _Last, (std.allocator*)p, default(std._Nonscalar_ptr_iterator_tag));
     }
 
     [SpecialName]
-    public static unsafe std.cj.const_iterator* ConstructIterator(std.cj.const_iterator* p, std.g* _Ptr)
+    public static unsafe std.vector.const_iterator* ConstructIterator(std.vector.const_iterator* p, std.@string* _Ptr)
     {
         *(int*)p = (int)_Ptr;
         return p;
     }
 
-    public static unsafe uint AllocatorMaxSize(std.cz* p)
+    public static unsafe uint AllocatorMaxSize(std.allocator* p)
     {
         return 153391689u;
     }
 
-    public static unsafe std.cj.iterator* AdvanceIterator(std.cj.iterator* p, int _Off)
+    public static unsafe std.vector.iterator* AdvanceIterator(std.vector.iterator* p, int _Off)
     {
         *(int*)p = *(int*)p + _Off * 28;
         return p;
     }
 
-    public static unsafe int IteratorDistance(std.cj.const_iterator* p, std.cj.const_iterator* _Right)
+    public static unsafe int IteratorDistance(std.vector.const_iterator* p, std.vector.const_iterator* _Right)
     {
         // The byte difference is divided by the 28-byte element size. The result is negative when
         // _Right comes later.
         return (*(int*)p - *(int*)_Right) / 28;
     }
 
-    public static unsafe void UninitializedFill(std.g* _First, uint _Count, std.g* _Val, std.cz* _Al)
+    public static unsafe void UninitializedFill(std.@string* _First, uint _Count, std.@string* _Val, std.allocator* _Al)
     {
         UninitializedFill(_First, _Count, _Val, _Al, default(std._Nonscalar_ptr_iterator_tag));
     }
 
-    public static unsafe std.g* Allocate(uint _Count, std.g* __unnamed001)
+    public static unsafe std.@string* Allocate(uint _Count, std.@string* __unnamed001)
     {
-        return (std.g*)@new(_Count * 28u);
+        return (std.@string*)@new(_Count * 28u);
     }
 
-    public static unsafe void DestroyRange(std.g* _First, std.g* _Last, std.cz* _Al)
+    public static unsafe void DestroyRange(std.@string* _First, std.@string* _Last, std.allocator* _Al)
     {
         DestroyRange(_First, _Last, _Al, default(std._Nonscalar_ptr_iterator_tag));
     }
 
-    public static unsafe std.g* CopyIntoVector(std.cj* p, std.g* _First, std.g* _Last, std.g* _Ptr)
+    public static unsafe std.@string* CopyIntoVector(std.vector* p, std.@string* _First, std.@string* _Last, std.@string* _Ptr)
     {
-        return UninitializedCopy(_First, _Last, _Ptr, (std.cz*)p, default(std._Nonscalar_ptr_iterator_tag));
+        return UninitializedCopy(_First, _Last, _Ptr, (std.allocator*)p, default(std._Nonscalar_ptr_iterator_tag));
     }
 
     /// <summary>
     /// Assigns into strings that are already built, so the range must hold live elements and not
     /// raw storage.
     /// </summary>
-    public static unsafe void FillRange(std.g* _First, std.g* _Last, std.g* _Val)
+    public static unsafe void FillRange(std.@string* _First, std.@string* _Last, std.@string* _Val)
     {
         if (_First != _Last)
         {
             do
             {
                 AssignString(_First, _Val);
-                _First = (std.g*)((byte*)_First + 28);
+                _First = (std.@string*)((byte*)_First + 28);
             }
             while (_First != _Last);
         }
     }
 
-    public static unsafe std.g* CopyBackward(std.g* _First, std.g* _Last, std.g* _Dest)
+    public static unsafe std.@string* CopyBackward(std.@string* _First, std.@string* _Last, std.@string* _Dest)
     {
         return CopyBackward(_First, _Last, _Dest, default(std._Nonscalar_ptr_iterator_tag));
     }
 
-    public static unsafe std._Nonscalar_ptr_iterator_tag GetPointerCategory(std.g** __unnamed000, std.g** __unnamed001)
+    public static unsafe std._Nonscalar_ptr_iterator_tag GetPointerCategory(std.@string** __unnamed000, std.@string** __unnamed001)
     {
         return default(std._Nonscalar_ptr_iterator_tag);
     }
 
-    public static unsafe void DestroyRange(std.g* _First, std.g* _Last, std.cz* _Al, std._Nonscalar_ptr_iterator_tag __unnamed003)
+    public static unsafe void DestroyRange(std.@string* _First, std.@string* _Last, std.allocator* _Al, std._Nonscalar_ptr_iterator_tag __unnamed003)
     {
         if (_First != _Last)
         {
             do
             {
                 DestroyString(_First);
-                _First = (std.g*)((byte*)_First + 28);
+                _First = (std.@string*)((byte*)_First + 28);
             }
             while (_First != _Last);
         }
     }
 
-    public static unsafe std.g* UninitializedCopy(std.g* _First, std.g* _Last, std.g* _Dest, std.cz* _Al)
+    public static unsafe std.@string* UninitializedCopy(std.@string* _First, std.@string* _Last, std.@string* _Dest, std.allocator* _Al)
     {
         return UninitializedCopy(_First, _Last, _Dest, _Al, default(std._Nonscalar_ptr_iterator_tag));
     }
@@ -1250,14 +1250,14 @@ internal partial class Module {
     /// Copying from the back makes an overlapping move toward higher addresses work. The return
     /// value is the first destination slot written.
     /// </summary>
-    public static unsafe std.g* CopyBackward(std.g* _First, std.g* _Last, std.g* _Dest, std._Nonscalar_ptr_iterator_tag __unnamed003)
+    public static unsafe std.@string* CopyBackward(std.@string* _First, std.@string* _Last, std.@string* _Dest, std._Nonscalar_ptr_iterator_tag __unnamed003)
     {
         if (_First != _Last)
         {
             do
             {
-                _Last = (std.g*)((byte*)_Last - 28);
-                _Dest = (std.g*)((byte*)_Dest - 28);
+                _Last = (std.@string*)((byte*)_Last - 28);
+                _Dest = (std.@string*)((byte*)_Dest - 28);
                 AssignString(_Dest, _Last);
             }
             while (_Last != _First);
@@ -1265,12 +1265,12 @@ internal partial class Module {
         return _Dest;
     }
 
-    public static unsafe void ConstructElement(std.cz* p, std.g* _Ptr, std.g* _Val)
+    public static unsafe void ConstructElement(std.allocator* p, std.@string* _Ptr, std.@string* _Val)
     {
         ConstructInPlace(_Ptr, _Val);
     }
 
-    public static unsafe void DestroyElement(std.cz* p, std.g* _Ptr)
+    public static unsafe void DestroyElement(std.allocator* p, std.@string* _Ptr)
     {
         DestroyString(_Ptr);
     }
@@ -1279,9 +1279,9 @@ internal partial class Module {
     /// A null target skips construction but still counts as a success. The placement delete in the
     /// finally block does nothing, so a throwing ConstructString simply propagates.
     /// </summary>
-    public static unsafe void ConstructInPlace(std.g* _Ptr, std.g* _Val)
+    public static unsafe void ConstructInPlace(std.@string* _Ptr, std.@string* _Val)
     {
-        std.g* place = _Ptr;
+        std.@string* place = _Ptr;
         bool constructed = false;
         try
         {
@@ -1300,7 +1300,7 @@ internal partial class Module {
         }
     }
 
-    public static unsafe void DestroyInPlace(std.g* _Ptr)
+    public static unsafe void DestroyInPlace(std.@string* _Ptr)
     {
         DestroyString(_Ptr);
     }
@@ -1309,7 +1309,7 @@ internal partial class Module {
     /// Bit 0 of flags says whether the storage is freed as well. Without it only the destructor
     /// runs, which is the case for strings built in place.
     /// </summary>
-    public static unsafe void* DeleteString(std.g* p, uint flags)
+    public static unsafe void* DeleteString(std.@string* p, uint flags)
     {
         DestroyString(p);
         if ((flags & 1u) != 0u)

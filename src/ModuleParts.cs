@@ -12,19 +12,19 @@ internal partial class Module {
     /// </summary>
     public const int SpecialCharacterCount = 3;
 
-    public static unsafe void ThrowVectorTooLong(std.cj* p)
+    public static unsafe void ThrowVectorTooLong(std.vector* p)
     {
         throw new Exception("vector too long");
     }
 
-    public static unsafe void UninitializedFill(std.g* _First, uint _Count, std.g* _Val, std.cz* _Al, std._Nonscalar_ptr_iterator_tag __unnamed004)
+    public static unsafe void UninitializedFill(std.@string* _First, uint _Count, std.@string* _Val, std.allocator* _Al, std._Nonscalar_ptr_iterator_tag __unnamed004)
     {
         if (_Count != 0u)
         {
             do
             {
                 ConstructElement(_Al, _First, _Val);
-                _First = (std.g*)((byte*)_First + 28);
+                _First = (std.@string*)((byte*)_First + 28);
                 _Count = _Count - 1u;
             }
             while (_Count != 0u);
@@ -34,15 +34,15 @@ internal partial class Module {
     /// <summary>
     /// Returns the slot just past the last element constructed.
     /// </summary>
-    public static unsafe std.g* UninitializedCopy(std.g* _First, std.g* _Last, std.g* _Dest, std.cz* _Al, std._Nonscalar_ptr_iterator_tag __unnamed004)
+    public static unsafe std.@string* UninitializedCopy(std.@string* _First, std.@string* _Last, std.@string* _Dest, std.allocator* _Al, std._Nonscalar_ptr_iterator_tag __unnamed004)
     {
         if (_First != _Last)
         {
             do
             {
                 ConstructElement(_Al, _Dest, _First);
-                _First = (std.g*)((byte*)_First + 28);
-                _Dest = (std.g*)((byte*)_Dest + 28);
+                _First = (std.@string*)((byte*)_First + 28);
+                _Dest = (std.@string*)((byte*)_Dest + 28);
             }
             while (_First != _Last);
         }

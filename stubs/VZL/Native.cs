@@ -4,37 +4,37 @@
  */
 namespace std
 {
-    public struct g { }
-    public struct av { }
-    public struct cz { }
-    public struct cj
+    public struct @string { }
+    public struct wstring { }
+    public struct allocator { }
+    public struct vector
     {
         public struct iterator { }
         public struct const_iterator { }
     }
     public struct _Nonscalar_ptr_iterator_tag { }
-    public struct x { public struct sentry { } }
-    public struct w { public struct sentry { } }
-    public struct y { public struct sentry { } }
-    public struct z { public struct sentry { } }
-    public struct ag { }
-    public struct ae { }
-    public struct ck { }
+    public struct ostream { public struct sentry { } }
+    public struct wostream { public struct sentry { } }
+    public struct istream { public struct sentry { } }
+    public struct wistream { public struct sentry { } }
+    public struct wstreambuf { }
+    public struct streambuf { }
+    public struct auto_ptr { }
     public struct locale
     {
         public struct facet { }
         public struct id { }
     }
     public struct ios_base { }
-    public struct bb { }
-    public struct ba { }
+    public struct wios { }
+    public struct ios { }
     public struct f { }
     public struct d { }
-    public struct cq { }
+    public struct stringstream { }
     public struct _Lockit { }
-    public struct da { }
-    public struct u { }
-    public struct q { }
+    public struct _Vector_val { }
+    public struct ctype_wchar { }
+    public struct ctype_char { }
     public struct logic_error { }
 }
 
@@ -46,7 +46,7 @@ namespace boost
         public struct shared_count { }
         public struct weak_count { }
     }
-    public struct bz { }
+    public struct shared_ptr { }
     public struct bad_weak_ptr { }
 }
 

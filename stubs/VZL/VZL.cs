@@ -15,7 +15,7 @@ using System.Xml;
 
 namespace VZL
 {
-    public struct cf { }
+    public struct MessagePointer { }
     public struct VZLMessage { }
     public struct VZLIOPipePrototype { }
     public struct VZLEventLoopPipePrototype { }
