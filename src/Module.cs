@@ -454,12 +454,12 @@ internal partial class Module {
         DestroyException((exception*)p);
     }
 
-    public static unsafe int GetStage(a.RequestParsingContext* p)
+    public static unsafe int GetStage(RequestParsingContext* p)
     {
         return *(int*)p;
     }
 
-    public static unsafe void SetStage(a.RequestParsingContext* p, int _stage)
+    public static unsafe void SetStage(RequestParsingContext* p, int _stage)
     {
         // Stages 1 and 4 only release whatever the current stage holds; stage 2 binds a fresh
         // header buffer and stage 3 a new temp file. Any other value throws before the stored
@@ -486,19 +486,19 @@ internal partial class Module {
         *(int*)p = _stage;
     }
 
-    public static unsafe FileStream GetFileStream(a.RequestParsingContext* p)
+    public static unsafe FileStream GetFileStream(RequestParsingContext* p)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)((byte*)p + 16));
         return (FileStream)handle.Target;
     }
 
-    public static unsafe StringBuilder GetHeaderBuffer(a.RequestParsingContext* p)
+    public static unsafe StringBuilder GetHeaderBuffer(RequestParsingContext* p)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)((byte*)p + 20));
         return (StringBuilder)handle.Target;
     }
 
-    public static unsafe void LeaveStage(a.RequestParsingContext* p)
+    public static unsafe void LeaveStage(RequestParsingContext* p)
     {
         // Only stage 2 holds a header buffer and only stage 3 holds a temp file stream; stages 1
         // and 4 hold nothing, so leaving them does nothing.
@@ -563,7 +563,7 @@ internal partial class Module {
     /// value leaves the stage as it is.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe bool HandleSplit(int _split, a.RequestParsingContext* _c)
+    public static unsafe bool HandleSplit(int _split, RequestParsingContext* _c)
     {
         switch (_split)
         {
@@ -613,7 +613,7 @@ internal partial class Module {
     /// word. FreeHandle must run once per AllocateHandle, or the handle leaks.
     /// </summary>
     [SpecialName]
-    public static unsafe be* AllocateHandle(be* p)
+    public static unsafe FileStreamHandle* AllocateHandle(FileStreamHandle* p)
     {
         GCHandle handle = GCHandle.Alloc(null);
         IntPtr value = (IntPtr)handle;
@@ -621,34 +621,34 @@ internal partial class Module {
         return p;
     }
 
-    public static unsafe void FreeHandle(be* p)
+    public static unsafe void FreeHandle(FileStreamHandle* p)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)p);
         handle.Free();
         *(int*)p = 0;
     }
 
-    public static unsafe be* SetTarget(be* p, FileStream t)
+    public static unsafe FileStreamHandle* SetTarget(FileStreamHandle* p, FileStream t)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)p);
         handle.Target = t;
         return p;
     }
 
-    public static unsafe FileStream GetTarget(be* p)
+    public static unsafe FileStream GetTarget(FileStreamHandle* p)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)p);
         return (FileStream)handle.Target;
     }
 
-    public static unsafe FileStream ConvertTarget(be* p)
+    public static unsafe FileStream ConvertTarget(FileStreamHandle* p)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)p);
         return (FileStream)handle.Target;
     }
 
     [SpecialName]
-    public static unsafe bf* AllocateHandle(bf* p)
+    public static unsafe StringBuilderHandle* AllocateHandle(StringBuilderHandle* p)
     {
         GCHandle handle = GCHandle.Alloc(null);
         IntPtr value = (IntPtr)handle;
@@ -656,34 +656,34 @@ internal partial class Module {
         return p;
     }
 
-    public static unsafe void FreeHandle(bf* p)
+    public static unsafe void FreeHandle(StringBuilderHandle* p)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)p);
         handle.Free();
         *(int*)p = 0;
     }
 
-    public static unsafe bf* SetTarget(bf* p, StringBuilder t)
+    public static unsafe StringBuilderHandle* SetTarget(StringBuilderHandle* p, StringBuilder t)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)p);
         handle.Target = t;
         return p;
     }
 
-    public static unsafe StringBuilder GetTarget(bf* p)
+    public static unsafe StringBuilder GetTarget(StringBuilderHandle* p)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)p);
         return (StringBuilder)handle.Target;
     }
 
-    public static unsafe StringBuilder ConvertTarget(bf* p)
+    public static unsafe StringBuilder ConvertTarget(StringBuilderHandle* p)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)p);
         return (StringBuilder)handle.Target;
     }
 
     [SpecialName]
-    public static unsafe bg* AllocateHandle(bg* p)
+    public static unsafe MultipartContentElementHandle* AllocateHandle(MultipartContentElementHandle* p)
     {
         GCHandle handle = GCHandle.Alloc(null);
         IntPtr value = (IntPtr)handle;
@@ -691,21 +691,21 @@ internal partial class Module {
         return p;
     }
 
-    public static unsafe void FreeHandle(bg* p)
+    public static unsafe void FreeHandle(MultipartContentElementHandle* p)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)p);
         handle.Free();
         *(int*)p = 0;
     }
 
-    public static unsafe bg* SetTarget(bg* p, ELVOZA.MultipartContentElement t)
+    public static unsafe MultipartContentElementHandle* SetTarget(MultipartContentElementHandle* p, ELVOZA.MultipartContentElement t)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)p);
         handle.Target = t;
         return p;
     }
 
-    public static unsafe ELVOZA.MultipartContentElement GetTarget(bg* p)
+    public static unsafe ELVOZA.MultipartContentElement GetTarget(MultipartContentElementHandle* p)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)p);
         return (ELVOZA.MultipartContentElement)handle.Target;

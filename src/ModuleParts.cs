@@ -61,9 +61,9 @@ internal partial class Module {
     /// Leaving stage 2: the part's name and the text gathered in the buffer at offset 20 become a
     /// request parameter of the packet at offset 8. The part element is at offset 4.
     /// </summary>
-    public static unsafe void PutTextParameter(a.RequestParsingContext* p)
+    public static unsafe void PutTextParameter(RequestParsingContext* p)
     {
-        ELVOZA.MultipartContentElement element = GetTarget((bg*)((byte*)p + 4));
+        ELVOZA.MultipartContentElement element = GetTarget((MultipartContentElementHandle*)((byte*)p + 4));
         put_request_parameter(*(VZL.VZLMessageIterator**)((byte*)p + 8), element.Name, GetHeaderBuffer(p).ToString());
     }
 
@@ -72,11 +72,11 @@ internal partial class Module {
     /// content type and the temp path go into the packet, where the agent reads the file and the
     /// handler finds it to delete it.
     /// </summary>
-    public static unsafe void PutFileParameter(a.RequestParsingContext* p)
+    public static unsafe void PutFileParameter(RequestParsingContext* p)
     {
         FileStream stream = GetFileStream(p);
         stream.Close();
-        ELVOZA.MultipartContentElement element = GetTarget((bg*)((byte*)p + 4));
+        ELVOZA.MultipartContentElement element = GetTarget((MultipartContentElementHandle*)((byte*)p + 4));
         VZL.VZLMessageIterator* file = (*(VZL.VZLMessageIterator**)((byte*)p + 8))->AddChild("file");
         file->PutValue("field", element.Name);
         file->PutValue("name", element.FileName);

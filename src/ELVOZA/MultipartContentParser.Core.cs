@@ -12,8 +12,8 @@ namespace ELVOZA
          */
         void parseRequestCore(VZL.VZLMessageIterator* packet)
         {
-            a.RequestParsingContext context = new a.RequestParsingContext();
-            a.RequestParsingContext* c = &context;
+            RequestParsingContext context = new RequestParsingContext();
+            RequestParsingContext* c = &context;
             c->m_packet = packet;
             Module.AllocateHandle(&c->m_element);
             Module.AllocateHandle(&c->m_file);
