@@ -536,7 +536,7 @@ internal partial class Module {
             return 1;
         }
         // A byte of the form 10xxxxxx is a continuation byte, so no sequence starts here.
-        if (0 == (byte)(_ch & 64))
+        if (0 == (_ch & 64))
         {
             return 0;
         }
@@ -546,7 +546,7 @@ internal partial class Module {
         // 0xFF runs the mask out and falls through to 0.
         do
         {
-            if (0 == (byte)(mask & _ch))
+            if (0 == (mask & _ch))
             {
                 return length;
             }
@@ -806,7 +806,7 @@ internal partial class Module {
     {
         // The native string is read as ANSI with the system code page, and reading stops at the
         // first zero byte.
-        IntPtr text = new IntPtr((void*)CStr(s));
+        IntPtr text = new IntPtr(CStr(s));
         return Marshal.PtrToStringAnsi(text);
     }
 
@@ -899,7 +899,7 @@ internal partial class Module {
         // bytes reach the response too.
         byte[] buffer = new byte[(int)StringLength(source)];
         buffer.Initialize();
-        IntPtr data = new IntPtr((void*)StringData(source));
+        IntPtr data = new IntPtr(StringData(source));
         Marshal.Copy(data, buffer, 0, buffer.Length);
         response.BinaryWrite(buffer);
     }
@@ -1138,7 +1138,7 @@ internal partial class Module {
 
     public static unsafe void Deallocate(std.allocator* p, std.@string* _Ptr, uint __unnamed001)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
     public static unsafe std.@string* Allocate(std.allocator* p, uint _Count)
@@ -1281,7 +1281,6 @@ internal partial class Module {
     /// </summary>
     public static unsafe void ConstructInPlace(std.@string* _Ptr, std.@string* _Val)
     {
-        std.@string* place = _Ptr;
         bool constructed = false;
         try
         {
@@ -1295,7 +1294,7 @@ internal partial class Module {
         {
             if (!constructed)
             {
-                delete((void*)place, (void*)_Ptr);
+                delete(_Ptr, _Ptr);
             }
         }
     }
@@ -1314,8 +1313,8 @@ internal partial class Module {
         DestroyString(p);
         if ((flags & 1u) != 0u)
         {
-            delete((void*)p);
+            delete(p);
         }
-        return (void*)p;
+        return p;
     }
 }

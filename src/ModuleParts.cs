@@ -1,6 +1,7 @@
 /*
- * Module members that the rest of the project calls and the first commit lacked: the managed
- * parts of the packet building and of the multipart stages, and the vector helpers.
+ * More Module members, in managed code: the count of special characters that RewriteContext.Expand
+ * looks for, the vector's length check and tag-taking fill and copy, and the request parameters
+ * and files that the multipart stages put into the packet.
  */
 using System;
 using System.IO;
@@ -58,13 +59,13 @@ internal partial class Module {
     }
 
     /// <summary>
-    /// Leaving stage 2: the part's name and the text gathered in the buffer at offset 20 become a
-    /// request parameter of the packet at offset 8. The part element is at offset 4.
+    /// Leaving stage 2: the part's name and the text gathered in the header buffer become a request
+    /// parameter of the packet.
     /// </summary>
     public static unsafe void PutTextParameter(RequestParsingContext* p)
     {
-        ELVOZA.MultipartContentElement element = GetTarget((MultipartContentElementHandle*)((byte*)p + 4));
-        put_request_parameter(*(VZL.VZLMessageIterator**)((byte*)p + 8), element.Name, GetHeaderBuffer(p).ToString());
+        ELVOZA.MultipartContentElement element = GetTarget(&p->m_element);
+        put_request_parameter(p->m_packet, element.Name, GetHeaderBuffer(p).ToString());
     }
 
     /// <summary>
@@ -76,8 +77,8 @@ internal partial class Module {
     {
         FileStream stream = GetFileStream(p);
         stream.Close();
-        ELVOZA.MultipartContentElement element = GetTarget((MultipartContentElementHandle*)((byte*)p + 4));
-        VZL.VZLMessageIterator* file = (*(VZL.VZLMessageIterator**)((byte*)p + 8))->AddChild("file");
+        ELVOZA.MultipartContentElement element = GetTarget(&p->m_element);
+        VZL.VZLMessageIterator* file = p->m_packet->AddChild("file");
         file->PutValue("field", element.Name);
         file->PutValue("name", element.FileName);
         file->PutValue("type", element.ContentType);

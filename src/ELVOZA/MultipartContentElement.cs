@@ -34,8 +34,8 @@ namespace ELVOZA
 
                         // this is what we expect: semicolon and whitespace around or
                         // no semicolon in case of a single attribute and whitespaces around
-                        char prevChar = (char)headerValue[i - 1];
-                        char nextChar = (char)headerValue[len_attr_name + i];
+                        char prevChar = headerValue[i - 1];
+                        char nextChar = headerValue[len_attr_name + i];
 
                         if ((';' == prevChar || Char.IsWhiteSpace(prevChar))
                          && ('=' == nextChar || Char.IsWhiteSpace(nextChar)))

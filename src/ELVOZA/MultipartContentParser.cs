@@ -14,7 +14,7 @@ namespace ELVOZA
             HttpContext ctx = HttpContext.Current;
             if (null == ctx)
             {
-                throw new ArgumentNullException((string)"context");
+                throw new ArgumentNullException("context");
             }
 
             PropertyInfo pInfo = ctx.GetType().GetProperty("WorkerRequest", BindingFlags.NonPublic | BindingFlags.Instance);

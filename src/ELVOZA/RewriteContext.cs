@@ -33,7 +33,7 @@ namespace ELVOZA
 
             StringBuilder r = new StringBuilder(input.Length);
             int open_brace;
-            char[] special = new char[(int)Module.SpecialCharacterCount];
+            char[] special = new char[Module.SpecialCharacterCount];
 #if DEBUG
             special.Initialize();
 #endif
