@@ -724,12 +724,12 @@ namespace ELVOZA
               continue;
             }
             // Every value of a repeated header is added, in reverse order.
-            String [] tt = headers.GetValues(reverse);
+            String [] values = headers.GetValues(reverse);
 
-            for (int val = tt.Length; val > 0;)
+            for (int val = values.Length; val > 0;)
             {
               --val;
-              response.AddHeader(key, tt[val]);
+              response.AddHeader(key, values[val]);
             }
           }          
 
